@@ -1,0 +1,90 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+namespace updatestub.Tests
+{
+    // Starts the built updatestub.exe under mono as the README does, on a registry folder made
+    // here, and answers its message box with xdotool. Runs under xvfb-run, one test at a time.
+    public class ProgramTests
+    {
+        static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../.."));
+        readonly string temp = Directory.CreateTempSubdirectory("updatestub").FullName;
+
+        string Registry => Path.Combine(temp, "registry");
+
+        // Registers product `name` as an installer would; installPath null leaves out the value.
+        string AddProduct(string name, string? installPath, bool withUpdater)
+        {
+            string settings = Path.Combine(Registry, "LocalMachine/software/belladex", name, "settings");
+            Directory.CreateDirectory(settings);
+            if (installPath == null) return settings;
+            Directory.CreateDirectory(installPath);
+            if (withUpdater) File.Copy(Path.Combine(Root, "stubs/autoupdate.exe"), Path.Combine(installPath, "autoupdate.exe"));
+            File.WriteAllText(Path.Combine(settings, "values.xml"),
+                $"<values><value name=\"InstallPath\" type=\"string\">{installPath}</value></values>");
+            return installPath;
+        }
+
+        string AddSeveralProducts()
+        {
+            Directory.CreateDirectory(Path.Combine(Registry, "LocalMachine/software/belladex/nosettings"));
+            AddProduct("novalue", null, false);
+            AddProduct("noupdater", Path.Combine(temp, "noupdater"), false);
+            return AddProduct("installed", Path.Combine(temp, "installed folder"), true);
+        }
+
+        // Runs the program, waits for the window titled `title`, presses `keys` and returns what was printed.
+        string Run(string title, params string[] keys)
+        {
+            var start = new ProcessStartInfo("mono", Path.Combine(Root, "src/bin/Debug/net48/updatestub.exe"))
+            {
+                RedirectStandardOutput = true,
+                WorkingDirectory = temp,
+            };
+            start.Environment["MONO_IOMAP"] = "all";
+            start.Environment["MONO_REGISTRY_PATH"] = Registry;
+            start.Environment["PATH"] = Path.Combine(Root, "stubs") + ":" + Environment.GetEnvironmentVariable("PATH");
+            using var program = Process.Start(start)!;
+            var answer = new ProcessStartInfo("timeout");
+            foreach (string arg in new[] { "30", "xdotool", "search", "--sync", "--onlyvisible", "--name", $"^{title}$", "windowfocus", "--sync", "key" })
+                answer.ArgumentList.Add(arg);
+            foreach (string key in keys) answer.ArgumentList.Add(key);
+            using var xdotool = Process.Start(answer)!;
+            xdotool.WaitForExit();
+            bool exited = program.WaitForExit(30000);
+            if (!exited) program.Kill();
+            Assert.True(xdotool.ExitCode == 0, $"no window titled {title}: {xdotool.ExitCode}");
+            Assert.True(exited, "the program did not exit");
+            return program.StandardOutput.ReadToEnd().Trim();
+        }
+
+        [Fact]
+        public void YesLaunchesTheUpdaterOfTheProductThatHoldsIt()
+        {
+            string folder = AddSeveralProducts();
+            Assert.Equal($"autoupdate.exe /admin in {folder}", Run("Launch Updater", "Return"));
+        }
+
+        [Fact]
+        public void NoStartsNothing()
+        {
+            AddSeveralProducts();
+            Assert.Equal("", Run("Launch Updater", "Tab", "Return"));
+        }
+
+        [Fact]
+        public void NoCompanyKeyShowsError()
+        {
+            Assert.Equal("", Run("Error", "Return"));
+        }
+
+        [Fact]
+        public void NoQualifyingProductShowsError()
+        {
+            AddProduct("noupdater", Path.Combine(temp, "noupdater"), false);
+            Assert.Equal("", Run("Error", "Return"));
+        }
+    }
+}
