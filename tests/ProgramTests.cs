@@ -14,28 +14,26 @@ namespace updatestub.Tests
 
         string Registry => Path.Combine(temp, "registry");
 
-        // Registers product `name` as an installer would; installPath null leaves out the value.
-        string AddProduct(string name, string? installPath, bool withUpdater)
+        // Registers product `name` with Settings\InstallPath = temp/name; returns that folder.
+        string AddProduct(string name, bool withUpdater)
         {
-            string settings = Path.Combine(Registry, "LocalMachine/software/belladex", name, "settings");
+            string folder = Path.Combine(temp, name), settings = Path.Combine(Registry, "LocalMachine/software/belladex", name, "settings");
+            Directory.CreateDirectory(folder);
             Directory.CreateDirectory(settings);
-            if (installPath == null) return settings;
-            Directory.CreateDirectory(installPath);
-            if (withUpdater) File.Copy(Path.Combine(Root, "stubs/autoupdate.exe"), Path.Combine(installPath, "autoupdate.exe"));
-            File.WriteAllText(Path.Combine(settings, "values.xml"),
-                $"<values><value name=\"InstallPath\" type=\"string\">{installPath}</value></values>");
-            return installPath;
+            if (withUpdater) File.Copy(Path.Combine(Root, "stubs/autoupdate.exe"), Path.Combine(folder, "autoupdate.exe"));
+            File.WriteAllText(Path.Combine(settings, "values.xml"), $"<values><value name=\"InstallPath\" type=\"string\">{folder}</value></values>");
+            return folder;
         }
 
         string AddSeveralProducts()
         {
             Directory.CreateDirectory(Path.Combine(Registry, "LocalMachine/software/belladex/nosettings"));
-            AddProduct("novalue", null, false);
-            AddProduct("noupdater", Path.Combine(temp, "noupdater"), false);
-            return AddProduct("installed", Path.Combine(temp, "installed folder"), true);
+            Directory.CreateDirectory(Path.Combine(Registry, "LocalMachine/software/belladex/novalue/settings"));
+            AddProduct("noupdater", false);
+            return AddProduct("installed folder", true);
         }
 
-        // Runs the program, waits for the window titled `title`, presses `keys` and returns what was printed.
+        // Runs the program, presses `keys` in the window titled `title` and returns what was printed.
         string Run(string title, params string[] keys)
         {
             var start = new ProcessStartInfo("mono", Path.Combine(Root, "src/bin/Debug/net48/updatestub.exe"))
@@ -47,15 +45,12 @@ namespace updatestub.Tests
             start.Environment["MONO_REGISTRY_PATH"] = Registry;
             start.Environment["PATH"] = Path.Combine(Root, "stubs") + ":" + Environment.GetEnvironmentVariable("PATH");
             using var program = Process.Start(start)!;
-            var answer = new ProcessStartInfo("timeout");
-            foreach (string arg in new[] { "30", "xdotool", "search", "--sync", "--onlyvisible", "--name", $"^{title}$", "windowfocus", "--sync", "key" })
-                answer.ArgumentList.Add(arg);
-            foreach (string key in keys) answer.ArgumentList.Add(key);
+            var answer = new ProcessStartInfo("timeout", ["30", "xdotool", "search", "--sync", "--onlyvisible", "--name", $"^{title}$", "windowfocus", "--sync", "key", .. keys]);
             using var xdotool = Process.Start(answer)!;
             xdotool.WaitForExit();
             bool exited = program.WaitForExit(30000);
             if (!exited) program.Kill();
-            Assert.True(xdotool.ExitCode == 0, $"no window titled {title}: {xdotool.ExitCode}");
+            Assert.True(xdotool.ExitCode == 0, $"no window titled {title}");
             Assert.True(exited, "the program did not exit");
             return program.StandardOutput.ReadToEnd().Trim();
         }
@@ -83,7 +78,7 @@ namespace updatestub.Tests
         [Fact]
         public void NoQualifyingProductShowsError()
         {
-            AddProduct("noupdater", Path.Combine(temp, "noupdater"), false);
+            AddProduct("noupdater", false);
             Assert.Equal("", Run("Error", "Return"));
         }
     }
