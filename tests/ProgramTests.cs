@@ -13,11 +13,12 @@ namespace updatestub.Tests
         readonly string temp = Directory.CreateTempSubdirectory("updatestub").FullName;
 
         string Registry => Path.Combine(temp, "registry");
+        string Company => Path.Combine(Registry, "LocalMachine/software/belladex");
 
         // Registers product `name` with Settings\InstallPath = temp/name; returns that folder.
         string AddProduct(string name, bool withUpdater)
         {
-            string folder = Path.Combine(temp, name), settings = Path.Combine(Registry, "LocalMachine/software/belladex", name, "settings");
+            string folder = Path.Combine(temp, name), settings = Path.Combine(Company, name, "settings");
             Directory.CreateDirectory(folder);
             Directory.CreateDirectory(settings);
             if (withUpdater) File.Copy(Path.Combine(Root, "stubs/autoupdate.exe"), Path.Combine(folder, "autoupdate.exe"));
@@ -27,8 +28,8 @@ namespace updatestub.Tests
 
         string AddSeveralProducts()
         {
-            Directory.CreateDirectory(Path.Combine(Registry, "LocalMachine/software/belladex/nosettings"));
-            Directory.CreateDirectory(Path.Combine(Registry, "LocalMachine/software/belladex/novalue/settings"));
+            Directory.CreateDirectory(Path.Combine(Company, "nosettings"));
+            Directory.CreateDirectory(Path.Combine(Company, "novalue", "settings"));
             AddProduct("noupdater", false);
             return AddProduct("installed folder", true);
         }
