@@ -6,7 +6,7 @@ using System.Diagnostics;
 using System.IO;
 
 namespace updatestub {
-	class Program {
+	class Program2 {
 		private const string targetExe = "autoupdate.exe";
 
 		static void Main(string[] args) {
@@ -22,6 +22,7 @@ namespace updatestub {
 				RegistryKey rkBelladexApp = rkBelladexKeys.OpenSubKey(rkBelladexKey + @"\Settings");
 				if (rkBelladexApp != null) {
 					object sTemp = rkBelladexApp.GetValue("InstallPath");
+					rkBelladexApp.Close();
 					// Only a Settings key whose InstallPath folder really holds the updater
 					// counts, so stale entries from removed products are skipped.
 					if (sTemp != null && File.Exists(sTemp.ToString() + @"\" + targetExe)) {
@@ -31,6 +32,7 @@ namespace updatestub {
 					}
 				}
 			}
+			rkBelladexKeys.Close();
 			// An empty path means no subkey qualified.
 			if (sAutoUpdatePath.Length > 0) {
 				if (MessageBox.Show("Belladex Update must be run to finish installing " + sAppName + ".  Do you wish to launch this now?", "Launch Updater", MessageBoxButtons.YesNo) == DialogResult.Yes) {

@@ -35,6 +35,7 @@ namespace updatestub
                 if(key != null)
                 {
                     object value = key.GetValue("InstallPath");
+                    key.Close();
                     if(value != null)
                     {
                         if(File.Exists(value.ToString() + "\\autoupdate.exe"))
@@ -45,6 +46,7 @@ namespace updatestub
                     }
                 }
             }
+            companyKey.Close();
 
             if(foundPath.Length > 0)
             {
