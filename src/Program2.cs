@@ -16,17 +16,17 @@ namespace updatestub {
 				MessageBox.Show("Belladex Update must be run to finish installing " + sAppName + " but is unable to be located automatically.  Please try installing again or contact Belladex Help.", "Error", MessageBoxButtons.OK);
 				return;
 			}
-			string[] rkBelladex = rkBelladexKeys.GetSubKeyNames();
+			string[] sBelladexApps = rkBelladexKeys.GetSubKeyNames();
 			string sAutoUpdatePath = "";
-			foreach (string rkBelladexKey in rkBelladex) {
-				RegistryKey rkBelladexApp = rkBelladexKeys.OpenSubKey(rkBelladexKey + @"\Settings");
+			foreach (string sBelladexApp in sBelladexApps) {
+				RegistryKey rkBelladexApp = rkBelladexKeys.OpenSubKey(sBelladexApp + @"\Settings");
 				if (rkBelladexApp != null) {
-					object sTemp = rkBelladexApp.GetValue("InstallPath");
+					object oInstallPath = rkBelladexApp.GetValue("InstallPath");
 					rkBelladexApp.Close();
 					// Only a Settings key whose InstallPath folder really holds the updater
 					// counts, so stale entries from removed products are skipped.
-					if (sTemp != null && File.Exists(sTemp.ToString() + @"\" + targetExe)) {
-						sAutoUpdatePath = sTemp.ToString();
+					if (oInstallPath != null && File.Exists(oInstallPath.ToString() + @"\" + targetExe)) {
+						sAutoUpdatePath = oInstallPath.ToString();
 						// The first match in subkey order wins; later entries are never checked.
 						break;
 					}
