@@ -38,7 +38,7 @@ namespace updatestub
                     key.Close();
                     if(value != null)
                     {
-                        if(File.Exists(value.ToString() + "\\autoupdate.exe"))
+                        if(File.Exists(value.ToString() + "\\" + targetExe))
                         {
                             foundPath = value.ToString();
                             break;
